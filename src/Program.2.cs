@@ -1,0 +1,7 @@
+namespace ConsumidorIASWS
+{
+    public enum TipoCoordenada{
+        latitude,
+        longitude
+    }
+}

@@ -1,0 +1,20 @@
+using System.ComponentModel;
+using System.Configuration;
+
+namespace ConsumidorIASWS.Properties
+{
+    internal sealed class Settings
+    {
+        public Settings()
+        {
+        }
+
+        private void SettingChangingEventHandler(object sender, SettingChangingEventArgs e)
+        {
+        }
+
+        private void SettingsSavingEventHandler(object sender, CancelEventArgs e)
+        {
+        }
+    }
+}
