@@ -94,6 +94,8 @@ namespace ConsumidorIASWS
 
         private void processarXML(string xml)
         {
+            VeiculoNaoCadastrado.Clear();
+
             XDocument xDoc = null;
             String IdPerfilDefinicao="";
 

@@ -180,6 +180,10 @@ namespace ConsumidorIASWS
 
         private void associarVeiculo()
         {
+            foreach (int idTerminal in grupo.IdTerminal)
+                if (grupo.associacaoVeiculos == 0 && veiculoDAO.buscar(idTerminal))
+                    cercaDAO.removerAssociacaoCercaVeiculo(idTerminal);
+
             foreach (Cerca cerca in grupo.cercas)
             {
                 foreach (int idTerminal in grupo.IdTerminal)
@@ -187,9 +191,6 @@ namespace ConsumidorIASWS
                     if (cercaDAO.buscar(cerca)){
                         if (veiculoDAO.buscar(idTerminal))
                         {
-                            if (grupo.associacaoVeiculos == 0)
-                                cercaDAO.removerAssociacaoCercaVeiculo(idTerminal);
-
                             cercaDAO.associarCercaVeiculo(cerca.idCerca, idTerminal);
                         }
                     }

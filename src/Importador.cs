@@ -1,0 +1,7 @@
+namespace ConsumidorIASWS
+{
+    public abstract class Importador
+    {
+        public abstract void executar(string xml, string NumSeq);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ConsumidorIASWS
+{
+    class PontoRota
+    {
+        public String latitude, longitude;
+    }
+}
