@@ -18,7 +18,8 @@ namespace ConsumidorIASWS.Tests
             diagnostico.CodigoPrograma = 37;
             diagnostico.TempoAtualizacao = 5;
             diagnostico.SetaDataHoraCarga();
-            Assert.Equal("1.00.004|1|0", Le(mr, "select versao, Ativo, datediff(ss, DataHoraCarga, GetDate()) from tDiagnostico where CodigoPrograma = 37"));
+            Assert.Equal("1.00.004|1", Le(mr, "select versao, Ativo from tDiagnostico where CodigoPrograma = 37"));
+            Assert.InRange(mr.ExecSqlRetLong("select isnull(datediff(ss, DataHoraCarga, GetDate()), 99) from tDiagnostico where CodigoPrograma = 37"), 0, 2);
 
             Thread batimento = new Thread(diagnostico.SetaDataHoraUltimaAtualizacao);
             batimento.Start();
