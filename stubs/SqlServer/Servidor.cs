@@ -134,27 +134,28 @@ namespace SqlServer
                 {
                     int maximo = BitConverter.ToUInt16(dados, p);
                     p += 7;
-                    MemoryStream texto = new MemoryStream();
                     if (maximo == 0xFFFF)
                     {
                         bool nulo = BitConverter.ToInt64(dados, p) == -1;
                         p += 8;
-                        for (int n = nulo ? 0 : BitConverter.ToInt32(dados, p); n != 0; n = BitConverter.ToInt32(dados, p))
-                        {
-                            texto.Write(dados, p + 4, n);
-                            p += 4 + n;
-                        }
                         if (!nulo)
+                        {
+                            MemoryStream texto = new MemoryStream();
+                            for (int n; (n = BitConverter.ToInt32(dados, p)) != 0; p += 4 + n)
+                                texto.Write(dados, p + 4, n);
                             p += 4;
-                        valor = nulo ? null : Encoding.Unicode.GetString(texto.ToArray());
+                            valor = Encoding.Unicode.GetString(texto.ToArray());
+                        }
                     }
                     else
                     {
                         int n = BitConverter.ToUInt16(dados, p);
                         p += 2;
                         if (n != 0xFFFF)
+                        {
                             valor = Encoding.Unicode.GetString(dados, p, n);
-                        p += n == 0xFFFF ? 0 : n;
+                            p += n;
+                        }
                     }
                 }
                 else
@@ -215,6 +216,7 @@ namespace SqlServer
                     SqliteCommand busca = banco.CreateCommand();
                     busca.CommandText = "select Parametros, Corpo from Procedimento where Nome = @n";
                     busca.Parameters.AddWithValue("@n", m.Groups[1].Value);
+                    parametros = new List<KeyValuePair<String, object>>();
                     using (SqliteDataReader procedimento = busca.ExecuteReader())
                     {
                         if (!procedimento.Read())
