@@ -24,14 +24,21 @@ namespace ConsumidorIASWS
                     reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        int tipo = int.Parse(reader["TipoImportacao"].ToString());
-                        Importador importador = TratadorPacotesFactory.getInstance().getImportador(tipo);
-                        if (importador == null)
-                            Log.GravaLogNivel1(1, String.Format("[CTrataMensagem] Mensagem {0} com TipoImportacao {1} sem importador", reader["IdCmd"], tipo));
-                        else
+                        try
                         {
-                            importador.executar(reader["Xml"].ToString(), reader["NumeroSequenciaCtrl"].ToString());
-                            Log.GravaLogNivel1(1, String.Format("[CTrataMensagem] Mensagem {0} tratada, TipoImportacao {1}", reader["IdCmd"], tipo));
+                            int tipo = int.Parse(reader["TipoImportacao"].ToString());
+                            Importador importador = TratadorPacotesFactory.getInstance().getImportador(tipo);
+                            if (importador == null)
+                                Log.GravaLogNivel1(1, String.Format("[CTrataMensagem] Mensagem {0} com TipoImportacao {1} sem importador", reader["IdCmd"], tipo));
+                            else
+                            {
+                                importador.executar(reader["Xml"].ToString(), reader["NumeroSequenciaCtrl"].ToString());
+                                Log.GravaLogNivel1(1, String.Format("[CTrataMensagem] Mensagem {0} tratada, TipoImportacao {1}", reader["IdCmd"], tipo));
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Log.GravaLogNivel1(1, String.Format("[CTrataMensagem] [LoopingMensagens] - ERRO] Mensagem {0}: {1}", reader["IdCmd"], e.Message));
                         }
                         sql_princBase2.ExecSqlCmd("update tCmdCtrlIASWS01 set DHProcessamento=GetDate() where IdCmd=" + reader["IdCmd"]);
                     }

@@ -47,6 +47,7 @@ namespace ConsumidorIASWS
             {
                 Log.GravaLogNivel1(1, "[GrupoAlvoDAO] [obtemPerfil] - ERRO]" + e.Message);
                 Log.GravaLogNivel1(1, "[GrupoAlvoDAO] [obtemPerfil] - ERRO]" + query);
+                throw;
             }
             finally
             {

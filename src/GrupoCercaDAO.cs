@@ -64,6 +64,7 @@ namespace ConsumidorIASWS
             {
                 Log.GravaLogNivel1(1, "[GrupoCercaDAO] [obtemPerfil] - ERRO]" + e.Message);
                 Log.GravaLogNivel1(1, "[GrupoCercaDAO] [obtemPerfil] - ERRO]" + query);
+                throw;
             }
             finally
             {

@@ -72,7 +72,6 @@ namespace ConsumidorIASWS
                 gravar(grupo);
                 associarVeiculo();
                 enviar_Status_Importacao();
-                liberar(grupo);
 
                 
             }
@@ -80,6 +79,7 @@ namespace ConsumidorIASWS
             {
                 enviar_Erro_Status_Importacao("Erro na importação do XML.");
             }
+            liberar(grupo);
         }
 
         private string formatarXML(string corpo)
@@ -318,7 +318,7 @@ namespace ConsumidorIASWS
             xml_status.Append("<GrupoAlvo>");
             xml_status.Append(String.Format("<NumeroSequenciaCtrl>{0}</NumeroSequenciaCtrl>", grupo.numSequenciaCtrl));
             xml_status.Append(String.Format("<DataHoraEm>{0}</DataHoraEm>", DateTime.Now));
-            xml_status.Append(String.Format("<NomeGrupo>{0}</NomeGrupo>", grupo.nomeGrupo));
+            xml_status.Append(String.Format("<NomeGrupo>{0}</NomeGrupo>", System.Security.SecurityElement.Escape(grupo.nomeGrupo)));
 
             foreach (Alvo alvo in grupo.alvos)
             {
@@ -328,7 +328,7 @@ namespace ConsumidorIASWS
                     importacao = "NÃO IMPORTADO";
 
                 xml_status.Append("<Alvo>");
-                xml_status.Append(String.Format("<NomeAlvo>{0}</NomeAlvo>", alvo.nome));
+                xml_status.Append(String.Format("<NomeAlvo>{0}</NomeAlvo>", System.Security.SecurityElement.Escape(alvo.nome)));
                 xml_status.Append(String.Format("<Latitude>{0}</Latitude>", alvo.getLatitude()));
                 xml_status.Append(String.Format("<Longitutde>{0}</Longitutde>", alvo.getLongitude()));
                 xml_status.Append(String.Format("<StsImportacao>{0}</StsImportacao>", importacao));
@@ -373,7 +373,7 @@ namespace ConsumidorIASWS
             xml_status_erro.Append("<CodMsg>-48</CodMsg>");
             xml_status_erro.Append(String.Format("<DataHoraEm>{0}</DataHoraEm>", DateTime.Now));
             xml_status_erro.Append(String.Format("<NumeroSequenciaCtrl>{0}</NumeroSequenciaCtrl>", grupo.numSequenciaCtrl));
-            xml_status_erro.Append(String.Format("<Mensagem>{0}</Mensagem>", Metodos.NormatizaTexto(msg)));
+            xml_status_erro.Append(String.Format("<Mensagem>{0}</Mensagem>", Metodos.NormatizaTexto(System.Security.SecurityElement.Escape(msg))));
             xml_status_erro.Append("</TeleEventoCtrl>");
 
             statusImportacaoDAO.gravar(xml_status_erro.ToString());

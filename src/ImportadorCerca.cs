@@ -60,12 +60,12 @@ namespace ConsumidorIASWS
                 gravar(grupo);
                 associarVeiculo();
                 enviar_Status_Importacao();
-                liberar(grupo);
             }
             catch (Exception )
             {
                 enviar_Erro_Status_Importacao("Erro na importação do XML.");
             }
+            liberar(grupo);
         }
 
         private string formatarXML(string corpo)
@@ -285,7 +285,7 @@ namespace ConsumidorIASWS
             xml_status.Append("<GrupoCerca>");
 
             xml_status.Append(string.Format("<NumeroSequenciaCtrl>{0}</NumeroSequenciaCtrl>", grupo.numSequenciaCtrl));
-            xml_status.Append(string.Format("<NomeGrupo>{0}</NomeGrupo>", grupo.nomeGrupo));
+            xml_status.Append(string.Format("<NomeGrupo>{0}</NomeGrupo>", System.Security.SecurityElement.Escape(grupo.nomeGrupo)));
             String status_importacao;
             String status_associacao;
             foreach (Cerca cerca in grupo.cercas)
@@ -297,7 +297,7 @@ namespace ConsumidorIASWS
                 
                 xml_status.Append("<Cerca>");
 
-                xml_status.Append(string.Format("<NomeCerca>{0}</NomeCerca>", cerca.nome));
+                xml_status.Append(string.Format("<NomeCerca>{0}</NomeCerca>", System.Security.SecurityElement.Escape(cerca.nome)));
                 xml_status.Append(string.Format("<Latitude>{0}</Latitude>", cerca.getLatitude()));
                 xml_status.Append(string.Format("<Longitutde>{0}</Longitutde>", cerca.getLongitude()));
                 xml_status.Append(string.Format("<StsImportacao>{0}</StsImportacao>", status_importacao));
@@ -354,7 +354,7 @@ namespace ConsumidorIASWS
             xml_status_erro.Append("<TeleEventoCtrl>");
 
             xml_status_erro.Append(string.Format("<NumeroSequenciaCtrl>{0}</NumeroSequenciaCtrl>", grupo.numSequenciaCtrl));
-            xml_status_erro.Append(string.Format("<Mensagem>{0}</Mensagem>", Metodos.NormatizaTexto(msg)));
+            xml_status_erro.Append(string.Format("<Mensagem>{0}</Mensagem>", Metodos.NormatizaTexto(System.Security.SecurityElement.Escape(msg))));
 
             xml_status_erro.Append("</TeleEventoCtrl>");
 

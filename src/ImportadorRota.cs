@@ -223,14 +223,14 @@ namespace ConsumidorIASWS
             xml_status.Append("<GrupoRota>");
             xml_status.Append(String.Format("<NumeroSequenciaCtrl>{0}</NumeroSequenciaCtrl>", grupo.numSequenciaCtrl));
             xml_status.Append(String.Format("<DataHoraEm>{0}</DataHoraEm>", DateTime.Now));
-            xml_status.Append(String.Format("<NomeGrupo>{0}</NomeGrupo>", grupo.nomeGrupo));
+            xml_status.Append(String.Format("<NomeGrupo>{0}</NomeGrupo>", System.Security.SecurityElement.Escape(grupo.nomeGrupo)));
 
             foreach (Rota rota in grupo.rotas)
             {
                 bool importada = rotaDAO.buscar(rota);
 
                 xml_status.Append("<Rota>");
-                xml_status.Append(String.Format("<NomeRota>{0}</NomeRota>", rota.nome));
+                xml_status.Append(String.Format("<NomeRota>{0}</NomeRota>", System.Security.SecurityElement.Escape(rota.nome)));
                 xml_status.Append(String.Format("<StsImportacao>{0}</StsImportacao>", importada ? "SUCESSO" : "NÃO IMPORTADO"));
 
                 if (importada)
@@ -266,7 +266,7 @@ namespace ConsumidorIASWS
         private void enviar_Mensagem(string tag, string msg)
         {
             statusImportacaoDAO.gravar(String.Format("<TeleEventoCtrl><CodMsg>-47</CodMsg><DataHoraEm>{0}</DataHoraEm><NumeroSequenciaCtrl>{1}</NumeroSequenciaCtrl><{2}>{3}</{2}></TeleEventoCtrl>",
-                DateTime.Now, grupo.numSequenciaCtrl, tag, Metodos.NormatizaTexto(msg)));
+                DateTime.Now, grupo.numSequenciaCtrl, tag, Metodos.NormatizaTexto(System.Security.SecurityElement.Escape(msg))));
         }
 
         public void liberar(GrupoRota grupo)

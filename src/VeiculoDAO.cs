@@ -18,13 +18,13 @@ namespace ConsumidorIASWS
             String query;
 
             query = String.Format("select idTerminal from tVeiculo where idTerminal = {0} ", idTerminal);
+            idTerminal = -1;
 
                  try
                  {
                      command = new SqlCommand(query, sql_princMR.conn);
 
                      reader = command.ExecuteReader();
-                     idTerminal = -1;
                      while (reader.Read())
                      {
                          idTerminal = int.Parse(reader["idTerminal"].ToString());

@@ -47,6 +47,7 @@ namespace ConsumidorIASWS.Tests
         {
             String grupo = Unico("Grupo loop");
             String xml = Grupo("Rota", grupo, 0, 0, Rota(Unico("Rota loop"), 10, "-23.5", "-23.6"), "00A1");
+            iasws.ExecSqlCmd("insert into tCmdCtrlIASWS01 (TipoImportacao, NumeroSequenciaCtrl, Xml) values (null, '500', '<x/>')");
             iasws.ExecSqlCmd(String.Format("insert into tCmdCtrlIASWS01 (TipoImportacao, NumeroSequenciaCtrl, Xml) values (3, '501', '{0}')", xml));
             iasws.ExecSqlCmd("insert into tCmdCtrlIASWS01 (TipoImportacao, NumeroSequenciaCtrl, Xml) values (99, '502', '<x/>')");
 
