@@ -83,9 +83,9 @@ namespace ConsumidorIASWS
             TrataMensagem.sql_princBase = sql_princBase;
             TrataMensagem.sql_princBase2 = sql_princBase2;
             TrataMensagem.Log = Log;
-            Thread t3 = new Thread(TrataMensagem.LoopingMensagens);
-            t3.Name = "TrataMensagem";
-            t3.Start();
+            Thread ThreadTrataMensagem = new Thread(TrataMensagem.LoopingMensagens);
+            ThreadTrataMensagem.Name = "TrataMensagem";
+            ThreadTrataMensagem.Start();
            
             
             Log.frmPrinc = new FPrincipal();  
@@ -96,7 +96,7 @@ namespace ConsumidorIASWS
             objDiagnostico.Finaliza = true;
             TrataMensagem.Finaliza = true;
             Diagnostico.Join();
-            t3.Join();
+            ThreadTrataMensagem.Join();
 
         }
 
