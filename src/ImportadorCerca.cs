@@ -106,27 +106,27 @@ namespace ConsumidorIASWS
             {
             }
 
-            foreach (XElement elem1 in document.Root.Element("GrupoCerca").Elements())
+            foreach (XElement xml_Cerca in document.Root.Element("GrupoCerca").Elements())
             {
-                String elemName1 = elem1.Name.ToString();
+                String nomeElemento = xml_Cerca.Name.ToString();
 
-                if (elemName1.Equals("Cerca"))
+                if (nomeElemento.Equals("Cerca"))
                 {
                     Cerca cerca = CercaFactory.getInstance().getCerca();
 
-                    cerca.latitude = elem1.Element("Latitude").Value;
-                    cerca.longitude = elem1.Element("Longitude").Value;
+                    cerca.latitude = xml_Cerca.Element("Latitude").Value;
+                    cerca.longitude = xml_Cerca.Element("Longitude").Value;
 
-                    cerca.nome = elem1.Element("NomeCerca").Value;
-                    cerca.ruaAvenida = elem1.Element("RuaAvenida").Value;
-                    cerca.bairro = elem1.Element("Bairro").Value;
-                    cerca.cidade = elem1.Element("Cidade").Value;
-                    cerca.UF = elem1.Element("UF").Value;
-                    cerca.CEP = elem1.Element("CEP").Value;
-                    cerca.numero = elem1.Element("Numero").Value;
-                    cerca.fone1 = elem1.Element("Fone1").Value;
-                    cerca.fone2 = elem1.Element("Fone2").Value;
-                    cerca.fax = elem1.Element("Fax").Value;
+                    cerca.nome = xml_Cerca.Element("NomeCerca").Value;
+                    cerca.ruaAvenida = xml_Cerca.Element("RuaAvenida").Value;
+                    cerca.bairro = xml_Cerca.Element("Bairro").Value;
+                    cerca.cidade = xml_Cerca.Element("Cidade").Value;
+                    cerca.UF = xml_Cerca.Element("UF").Value;
+                    cerca.CEP = xml_Cerca.Element("CEP").Value;
+                    cerca.numero = xml_Cerca.Element("Numero").Value;
+                    cerca.fone1 = xml_Cerca.Element("Fone1").Value;
+                    cerca.fone2 = xml_Cerca.Element("Fone2").Value;
+                    cerca.fax = xml_Cerca.Element("Fax").Value;
 
                     if (IdPerfilDefinicao != "")
                     {
@@ -140,25 +140,25 @@ namespace ConsumidorIASWS
                                                   ref cerca.saiAtivaRastreador, ref cerca.saiAcao);
                     }else
                     {
-                        cerca.formato = elem1.Element("PerfilDefinicao").Element("Formato").Value;
-                        cerca.ladoA = elem1.Element("PerfilDefinicao").Element("LadoA").Value;
-                        cerca.ladoB = elem1.Element("PerfilDefinicao").Element("LadoB").Value;
-                        cerca.tipoCerca = elem1.Element("PerfilDefinicao").Element("TipoCerca").Value;
-                        cerca.entDeslacreBau = elem1.Element("PerfilDefinicao").Element("EntradaDeslacreBau").Value;
-                        cerca.entDeslacreCabine = elem1.Element("PerfilDefinicao").Element("EntradaDeslacreCabine").Value;
-                        cerca.entDeslacreCarreta = elem1.Element("PerfilDefinicao").Element("EntradaDeslacreCarreta").Value;
-                        cerca.entLibPortas = elem1.Element("PerfilDefinicao").Element("EntradaLiberacaoPortas").Value;
-                        cerca.entDestrava = elem1.Element("PerfilDefinicao").Element("EntradaDestrava").Value;
-                        cerca.entLibMov = elem1.Element("PerfilDefinicao").Element("EntradaLiberacaoMovimento").Value;
-                        cerca.entLacreBau = elem1.Element("PerfilDefinicao").Element("EntradaLacreBau").Value;
-                        cerca.entLacreCabine = elem1.Element("PerfilDefinicao").Element("EntradaLacreCabine").Value;
-                        cerca.entLacreCarreta = elem1.Element("PerfilDefinicao").Element("EntradaLacreCarreta").Value;
-                        cerca.entAcao = elem1.Element("PerfilDefinicao").Element("EntradaExcecao").Value;
-                        cerca.saiLacreBau = elem1.Element("PerfilDefinicao").Element("SaidaLacreBau").Value;
-                        cerca.saiLacreCabine = elem1.Element("PerfilDefinicao").Element("SaidaLacreCabine").Value;
-                        cerca.saiLacreCarreta = elem1.Element("PerfilDefinicao").Element("SaidaLacreCarreta").Value;
-                        cerca.saiAtivaRastreador = elem1.Element("PerfilDefinicao").Element("SaidaAtivarRastreador").Value;
-                        cerca.saiAcao = elem1.Element("PerfilDefinicao").Element("SaidaExcecao").Value;
+                        cerca.formato = xml_Cerca.Element("PerfilDefinicao").Element("Formato").Value;
+                        cerca.ladoA = xml_Cerca.Element("PerfilDefinicao").Element("LadoA").Value;
+                        cerca.ladoB = xml_Cerca.Element("PerfilDefinicao").Element("LadoB").Value;
+                        cerca.tipoCerca = xml_Cerca.Element("PerfilDefinicao").Element("TipoCerca").Value;
+                        cerca.entDeslacreBau = xml_Cerca.Element("PerfilDefinicao").Element("EntradaDeslacreBau").Value;
+                        cerca.entDeslacreCabine = xml_Cerca.Element("PerfilDefinicao").Element("EntradaDeslacreCabine").Value;
+                        cerca.entDeslacreCarreta = xml_Cerca.Element("PerfilDefinicao").Element("EntradaDeslacreCarreta").Value;
+                        cerca.entLibPortas = xml_Cerca.Element("PerfilDefinicao").Element("EntradaLiberacaoPortas").Value;
+                        cerca.entDestrava = xml_Cerca.Element("PerfilDefinicao").Element("EntradaDestrava").Value;
+                        cerca.entLibMov = xml_Cerca.Element("PerfilDefinicao").Element("EntradaLiberacaoMovimento").Value;
+                        cerca.entLacreBau = xml_Cerca.Element("PerfilDefinicao").Element("EntradaLacreBau").Value;
+                        cerca.entLacreCabine = xml_Cerca.Element("PerfilDefinicao").Element("EntradaLacreCabine").Value;
+                        cerca.entLacreCarreta = xml_Cerca.Element("PerfilDefinicao").Element("EntradaLacreCarreta").Value;
+                        cerca.entAcao = xml_Cerca.Element("PerfilDefinicao").Element("EntradaExcecao").Value;
+                        cerca.saiLacreBau = xml_Cerca.Element("PerfilDefinicao").Element("SaidaLacreBau").Value;
+                        cerca.saiLacreCabine = xml_Cerca.Element("PerfilDefinicao").Element("SaidaLacreCabine").Value;
+                        cerca.saiLacreCarreta = xml_Cerca.Element("PerfilDefinicao").Element("SaidaLacreCarreta").Value;
+                        cerca.saiAtivaRastreador = xml_Cerca.Element("PerfilDefinicao").Element("SaidaAtivarRastreador").Value;
+                        cerca.saiAcao = xml_Cerca.Element("PerfilDefinicao").Element("SaidaExcecao").Value;
                     }
 
                     grupo.cercas.Add(cerca);
@@ -167,9 +167,9 @@ namespace ConsumidorIASWS
 
             if (document.Root.Element("Veiculo") != null)
             {
-                foreach (XElement elem1 in document.Root.Element("Veiculo").Elements())
+                foreach (XElement xml_veiculo in document.Root.Element("Veiculo").Elements())
                 {
-                    String idVeiculo = elem1.Value;
+                    String idVeiculo = xml_veiculo.Value;
                     if (idVeiculo != null && !idVeiculo.Trim().Equals(""))
                     {
                         grupo.IdTerminal.Add(int.Parse(idVeiculo, System.Globalization.NumberStyles.HexNumber));
