@@ -128,45 +128,45 @@ namespace ConsumidorIASWS
 
             foreach (XElement xml_Alvo in xDoc.Root.Element("GrupoAlvo").Elements())
             {
-                string alvo = xml_Alvo.Name.ToString();
+                string nomeElemento = xml_Alvo.Name.ToString();
 
-                if (alvo.Equals("Alvo"))
+                if (nomeElemento.Equals("Alvo"))
                 {
-                    Alvo p = AlvoFactory.getInstance().getAlvo();
-                    p.latitude = xml_Alvo.Element("Latitude").Value;
-                    p.longitude = xml_Alvo.Element("Longitude").Value;
-                    p.nome = xml_Alvo.Element("NomeAlvo").Value;
-                    p.ruaAvenida = xml_Alvo.Element("RuaAvenida").Value;
-                    p.bairro = xml_Alvo.Element("Bairro").Value;
-                    p.cidade = xml_Alvo.Element("Cidade").Value;
-                    p.UF = xml_Alvo.Element("UF").Value;
-                    p.CEP = xml_Alvo.Element("CEP").Value;
-                    p.numero = xml_Alvo.Element("Numero").Value;
-                    p.fone1 = xml_Alvo.Element("Fone1").Value;
-                    p.fone2 = xml_Alvo.Element("Fone2").Value;
-                    p.fax = xml_Alvo.Element("Fax").Value;
-                    p.email = xml_Alvo.Element("email").Value;
+                    Alvo alvo = AlvoFactory.getInstance().getAlvo();
+                    alvo.latitude = xml_Alvo.Element("Latitude").Value;
+                    alvo.longitude = xml_Alvo.Element("Longitude").Value;
+                    alvo.nome = xml_Alvo.Element("NomeAlvo").Value;
+                    alvo.ruaAvenida = xml_Alvo.Element("RuaAvenida").Value;
+                    alvo.bairro = xml_Alvo.Element("Bairro").Value;
+                    alvo.cidade = xml_Alvo.Element("Cidade").Value;
+                    alvo.UF = xml_Alvo.Element("UF").Value;
+                    alvo.CEP = xml_Alvo.Element("CEP").Value;
+                    alvo.numero = xml_Alvo.Element("Numero").Value;
+                    alvo.fone1 = xml_Alvo.Element("Fone1").Value;
+                    alvo.fone2 = xml_Alvo.Element("Fone2").Value;
+                    alvo.fax = xml_Alvo.Element("Fax").Value;
+                    alvo.email = xml_Alvo.Element("email").Value;
 
                     if (IdPerfilDefinicao != "")
                     {
                         //obtem dados do perfil definicao
-                        grupoAlvoDAO.obtemPerfil(IdPerfilDefinicao, ref p.Nabert_Alvo, ref p.Tabert_Alvo, ref p.Deseng_Alvo, ref p.Tmanobra_Alvo, ref p.Dmanobra_Alvo, ref p.Tolerancia_Alvo, ref p.PAbertBau, ref p.PManobra);
+                        grupoAlvoDAO.obtemPerfil(IdPerfilDefinicao, ref alvo.Nabert_Alvo, ref alvo.Tabert_Alvo, ref alvo.Deseng_Alvo, ref alvo.Tmanobra_Alvo, ref alvo.Dmanobra_Alvo, ref alvo.Tolerancia_Alvo, ref alvo.PAbertBau, ref alvo.PManobra);
                     }
                     else
                     {
                         //obtem dados do xml
-                        p.Nabert_Alvo = int.Parse(xml_Alvo.Element("Nabert_Alvo").Value);
-                        p.Tabert_Alvo = int.Parse(xml_Alvo.Element("Tabert_Alvo").Value);
-                        p.Deseng_Alvo = int.Parse(xml_Alvo.Element("Deseng_Alvo").Value);
-                        p.Tmanobra_Alvo = int.Parse(xml_Alvo.Element("Tmanobra_Alvo").Value);
-                        p.Dmanobra_Alvo = int.Parse(xml_Alvo.Element("Dmanobra_Alvo").Value);
-                        p.Tolerancia_Alvo = int.Parse(xml_Alvo.Element("Tolerancia_Alvo").Value);
-                        p.PAbertBau = int.Parse(xml_Alvo.Element("PAbertBau").Value);
-                        p.PManobra = int.Parse(xml_Alvo.Element("PManobra").Value);
+                        alvo.Nabert_Alvo = int.Parse(xml_Alvo.Element("Nabert_Alvo").Value);
+                        alvo.Tabert_Alvo = int.Parse(xml_Alvo.Element("Tabert_Alvo").Value);
+                        alvo.Deseng_Alvo = int.Parse(xml_Alvo.Element("Deseng_Alvo").Value);
+                        alvo.Tmanobra_Alvo = int.Parse(xml_Alvo.Element("Tmanobra_Alvo").Value);
+                        alvo.Dmanobra_Alvo = int.Parse(xml_Alvo.Element("Dmanobra_Alvo").Value);
+                        alvo.Tolerancia_Alvo = int.Parse(xml_Alvo.Element("Tolerancia_Alvo").Value);
+                        alvo.PAbertBau = int.Parse(xml_Alvo.Element("PAbertBau").Value);
+                        alvo.PManobra = int.Parse(xml_Alvo.Element("PManobra").Value);
 
                     }
 
-                    grupo.alvos.Add(p);
+                    grupo.alvos.Add(alvo);
                 }
             }
 
