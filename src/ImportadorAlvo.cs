@@ -206,12 +206,12 @@ namespace ConsumidorIASWS
             alvo.idGrupoAlvo = grupo.idGrupoAlvo;
 
             // Valida se os veículos da lista vão existir. Caso não existam é criado um alarme para que o administrador fique.
-                foreach (int i in grupo.IdTerminal)
+                foreach (int idTerminal in grupo.IdTerminal)
                 {
-                    if ((!veiculoDAO.buscar(i)) && !(VeiculoNaoCadastrado.Contains(i)))
+                    if ((!veiculoDAO.buscar(idTerminal)) && !(VeiculoNaoCadastrado.Contains(idTerminal)))
                     {
-                        enviar_Erro_Status_Importacao(String.Format("Veículo {0} não está cadastrado", Metodos.IntToHex(i,4)));
-                        VeiculoNaoCadastrado.Add(i);
+                        enviar_Erro_Status_Importacao(String.Format("Veículo {0} não está cadastrado", Metodos.IntToHex(idTerminal,4)));
+                        VeiculoNaoCadastrado.Add(idTerminal);
                     }
                 }
 
@@ -282,24 +282,24 @@ namespace ConsumidorIASWS
 
         private void associarVeiculo()
         {
-            foreach (int i in grupo.IdTerminal)
+            foreach (int idTerminal in grupo.IdTerminal)
             {
-               if (veiculoDAO.buscar(i))
+               if (veiculoDAO.buscar(idTerminal))
                {
                    if (grupo.associacaoVeiculos == 0) // Sincronizar
-                     alvoDAO.removerAssociacaoAlvoVeiculo(i);
+                     alvoDAO.removerAssociacaoAlvoVeiculo(idTerminal);
                }
             }
 
             foreach (Alvo alvo in grupo.alvos)
             {
-                foreach (int i in grupo.IdTerminal)
+                foreach (int idTerminal in grupo.IdTerminal)
                 {
                     if (alvoDAO.buscar(alvo))
                     {
-                        if (veiculoDAO.buscar(i))
+                        if (veiculoDAO.buscar(idTerminal))
                         {
-                            alvoDAO.associarAlvoVeiculo(alvo.idAlvo, i);
+                            alvoDAO.associarAlvoVeiculo(alvo.idAlvo, idTerminal);
                         }
                     }
                 }
@@ -335,15 +335,15 @@ namespace ConsumidorIASWS
 
                 if (importacao.Equals("SUCESSO"))
                 {
-                    foreach(int i in grupo.IdTerminal)
+                    foreach(int idTerminal in grupo.IdTerminal)
                     {
-                       if (alvoDAO.buscarAssociacaoAlvoVeiculo(alvo.idAlvo, i))
+                       if (alvoDAO.buscarAssociacaoAlvoVeiculo(alvo.idAlvo, idTerminal))
                            associacao = "SUCESSO";
                        else
                            associacao = "NÃO ASSOCIADO";
 
                         xml_status.Append("<Veiculo>");
-                        xml_status.Append(String.Format("<IdTerminal>{0}</IdTerminal>", Metodos.IntToHex(i,4)));
+                        xml_status.Append(String.Format("<IdTerminal>{0}</IdTerminal>", Metodos.IntToHex(idTerminal,4)));
                         xml_status.Append(String.Format("<StsAssociacao>{0}</StsAssociacao>", associacao));
                         xml_status.Append("</Veiculo>");
                     }

@@ -145,12 +145,12 @@ namespace ConsumidorIASWS
             rota.idGrupoRota = grupo.idGrupoRota;
 
             // Valida se os veículos da lista vão existir. Caso não existam é criado um alarme para que o administrador fique.
-            foreach (int i in grupo.IdTerminal)
+            foreach (int idTerminal in grupo.IdTerminal)
             {
-                if ((!veiculoDAO.buscar(i)) && !(VeiculoNaoCadastrado.Contains(i)))
+                if ((!veiculoDAO.buscar(idTerminal)) && !(VeiculoNaoCadastrado.Contains(idTerminal)))
                 {
-                    enviar_Erro_Status_Importacao(String.Format("Veículo {0} não está cadastrado", Metodos.IntToHex(i, 4)));
-                    VeiculoNaoCadastrado.Add(i);
+                    enviar_Erro_Status_Importacao(String.Format("Veículo {0} não está cadastrado", Metodos.IntToHex(idTerminal, 4)));
+                    VeiculoNaoCadastrado.Add(idTerminal);
                 }
             }
 
@@ -194,22 +194,22 @@ namespace ConsumidorIASWS
 
         private void associarVeiculo()
         {
-            foreach (int i in grupo.IdTerminal)
+            foreach (int idTerminal in grupo.IdTerminal)
             {
-                if (veiculoDAO.buscar(i))
+                if (veiculoDAO.buscar(idTerminal))
                 {
                     if (grupo.associacaoVeiculos == 0) // Sincronizar
-                        rotaDAO.removerAssociacaoRotaVeiculo(i);
+                        rotaDAO.removerAssociacaoRotaVeiculo(idTerminal);
                 }
             }
 
             foreach (Rota rota in grupo.rotas)
             {
-                foreach (int i in grupo.IdTerminal)
+                foreach (int idTerminal in grupo.IdTerminal)
                 {
-                    if (rotaDAO.buscar(rota) && veiculoDAO.buscar(i))
+                    if (rotaDAO.buscar(rota) && veiculoDAO.buscar(idTerminal))
                     {
-                        rotaDAO.associarRotaVeiculo(rota.idRota, i);
+                        rotaDAO.associarRotaVeiculo(rota.idRota, idTerminal);
                     }
                 }
             }
@@ -235,12 +235,12 @@ namespace ConsumidorIASWS
 
                 if (importada)
                 {
-                    foreach (int i in grupo.IdTerminal)
+                    foreach (int idTerminal in grupo.IdTerminal)
                     {
                         xml_status.Append("<Veiculo>");
-                        xml_status.Append(String.Format("<IdTerminal>{0}</IdTerminal>", Metodos.IntToHex(i, 4)));
+                        xml_status.Append(String.Format("<IdTerminal>{0}</IdTerminal>", Metodos.IntToHex(idTerminal, 4)));
                         xml_status.Append(String.Format("<StsAssociacao>{0}</StsAssociacao>",
-                            rotaDAO.buscarAssociacaoRotaVeiculo(rota.idRota, i) ? "SUCESSO" : "NÃO ASSOCIADO"));
+                            rotaDAO.buscarAssociacaoRotaVeiculo(rota.idRota, idTerminal) ? "SUCESSO" : "NÃO ASSOCIADO"));
                         xml_status.Append("</Veiculo>");
                     }
                 }
